@@ -19,6 +19,7 @@ using Zaldaren.Windows.Forms;
 using Autofac;
 using CefSharp;
 using CefSharp.BrowserSubprocess;
+using Microsoft.VisualStudio.Threading;
 using Microsoft.Win32;
 using System;
 using System.Diagnostics;
