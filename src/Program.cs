@@ -70,8 +70,8 @@ namespace Zaldaren.Storyline
             TraceConfiguration.Register();
             HttpClient.DefaultProxy.Credentials = CredentialCache.DefaultCredentials;
 
-            bool isCommandLineArgumentParse = commandLine.Result != default;
-            if (!isCommandLineArgumentParse && SelfHost.Main(args) >= 0)
+            bool isStorylineLink = commandLine.Result != default;
+            if (!isStorylineLink && SelfHost.Main(args) >= 0)
             {
                 return;
             }
@@ -160,7 +160,7 @@ namespace Zaldaren.Storyline
 
                             BrowserSubprocessPath = System.Environment.ProcessPath,
 
-                            CommandLineArgsDisabled = isCommandLineArgumentParse,
+                            CommandLineArgsDisabled = isStorylineLink,
                         };
 
                         // A failed initialization is reported in the background, and startup
@@ -201,7 +201,7 @@ namespace Zaldaren.Storyline
 
                     var mainForm = container.Resolve<exMainForm>();
 
-                    if (isCommandLineArgumentParse)
+                    if (isStorylineLink)
                     {
                         if (Features.StorylineUrlMoniker.IsAvailable())
                         {
@@ -219,7 +219,7 @@ namespace Zaldaren.Storyline
                         // starts.
                         mainForm.StartupAction = delegate
                         {
-                            mainForm.OpenCommandLineFile(args[0]!);
+                            mainForm.OpenCommandLineFile(args[0]);
                         };
                     }
 
