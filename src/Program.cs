@@ -110,7 +110,7 @@ namespace Zaldaren.Storyline
                 var channelInformation = container.Resolve<ISubscriptionChannelInformation>();
 
                 logger.Information("Application Startup {Name} v{Version}", AssemblyEx.GetEntryAssembly().GetName().Name, AssemblyEx.GetEntryAssembly().GetName().Version);
-                logger.Information("Application Channel {ToUpperInvariant}", channelInformation.RawChannelId.ToUpperInvariant());
+                logger.Information("Application Channel {Channel}", channelInformation.RawChannelId.ToUpperInvariant());
 
                 InterimErrorReporter.RemoveHandlers(handleException, handleThreadException);
 
